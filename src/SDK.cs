@@ -474,6 +474,8 @@ namespace PRL0HA216V1
                             this.Reader.Enabled = true;
                             this.Reader.SetEnabled();
                         });
+
+                        Timer.Enabled = true;
                     }
 
                     this.Connected = true;
