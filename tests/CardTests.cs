@@ -14,8 +14,10 @@ public class CardTests : IDisposable
         Directory.Delete(Folder, true);
     }
 
+    private string NewDatabase(string Name) => NewDatabase(Folder, Name);
+
     // An empty card database made from src/Cards.sql, as the README says.
-    private string NewDatabase(string Name)
+    internal static string NewDatabase(string Folder, string Name)
     {
         string FileName = Path.Combine(Folder, Name);
 
