@@ -161,6 +161,8 @@ namespace PRL0HA216V1
             {
                 this.Timer1.Enabled = false;
                 this.Timer2.Enabled = false;
+                this.Timer1 = null;
+                this.Timer2 = null;
             }
         }
 
@@ -170,9 +172,12 @@ namespace PRL0HA216V1
         /// </summary>
         public void Add(Command Command)
         {
-            IdentitySeed++;
-            Command.Add(new Data.Parameter("ID", IdentitySeed.ToString()));
-            this.WaitingCommands.Add(Command);
+            lock (this)
+            {
+                IdentitySeed++;
+                Command.Add(new Data.Parameter("ID", IdentitySeed.ToString()));
+                this.WaitingCommands.Add(Command);
+            }
         }
 
         public void Reset()
@@ -368,15 +373,28 @@ namespace PRL0HA216V1
                 else
                 {
                     // A reply resolves the first executed command with the same ID and removes it;
-                    // a reply with an unknown ID is ignored.
-                    for (int i = 0; Receive != null && i < ExecutedCommands.Count; i++)
+                    // a reply with an unknown ID is ignored. The list is read from a copy, as
+                    // the send timer adds to it on its own thread.
+                    Command[] Executed;
+
+                    lock (this)
                     {
-                        if (ExecutedCommands[i].GetValue("ID") == Receive.GetValue("ID"))
+                        Executed = this.ExecutedCommands.ToArray();
+                    }
+
+                    for (int i = 0; Receive != null && i < Executed.Length; i++)
+                    {
+                        if (Executed[i].GetValue("ID") == Receive.GetValue("ID"))
                         {
                             // Setting Result is what raises the command's Received handlers,
                             // including the one that clears Wait.
-                            ExecutedCommands[i].Result = Receive.GetValue("VALUE");
-                            this.ExecutedCommands.Remove(ExecutedCommands[i]);
+                            Executed[i].Result = Receive.GetValue("VALUE");
+
+                            lock (this)
+                            {
+                                this.ExecutedCommands.Remove(Executed[i]);
+                            }
+
                             break;
                         }
                     }
@@ -412,8 +430,11 @@ namespace PRL0HA216V1
 
                 // Moves to ExecutedCommands before sending, so a fast reply can still find the
                 // command by ID.
-                this.ExecutedCommands.Add(Command);
-                this.WaitingCommands.Remove(Command);
+                lock (this)
+                {
+                    this.ExecutedCommands.Add(Command);
+                    this.WaitingCommands.Remove(Command);
+                }
 
                 if (Command.Execute(this.SerialPort) == null && this.DataSent != null)
                 {

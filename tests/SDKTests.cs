@@ -62,6 +62,13 @@ public class SDKTests : System.IDisposable
         Assert.Equal("22 آذر 1405", new PRL0HA216V1.Data.Date(1405, 9, 22).ToLongString());
         Assert.False(this.Device.ReaderEnabled);
         Until(() => this.Device.ReaderEnabled, 3);
+
+        // Stop closes the port; Start after it sends the checks again.
+        this.SDK.Stop();
+        int Replies = 0;
+        this.SDK.DataReceived += (Sender, Line) => Replies++;
+        this.SDK.Start();
+        Until(() => Replies > 0);
     }
 
     [Fact]
