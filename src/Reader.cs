@@ -32,7 +32,7 @@ namespace PRL0HA216V1
         {
             this.SDK = SDK;
             this.ReadCardTime = ReadCardTime;
-            this.Time = System.DateTime.Now;
+            this.Time = System.DateTime.MinValue;
         }
         #endregion
 
