@@ -77,8 +77,8 @@ namespace PRL0HA216V1
             this.Salons[3] = new Salon(4, "سالن 4", this);
             this.Salons[0].Saved += PGCV2_Salon1Saved;
             this.Salons[1].Saved += PGCV2_Salon2Saved;
-            this.Salons[2].Saved += PGCV3_Salon3Saved;
-            this.Salons[3].Saved += PGCV4_Salon4Saved;
+            this.Salons[2].Saved += PGCV2_Salon3Saved;
+            this.Salons[3].Saved += PGCV2_Salon4Saved;
             this.Doors = new Door[4];
             this.Doors[0] = new Door(1, this);
             this.Doors[1] = new Door(2, this);
@@ -299,12 +299,12 @@ namespace PRL0HA216V1
             this.Salons[2].Save();
         }
 
-        private void PGCV3_Salon3Saved(object Sender)
+        private void PGCV2_Salon3Saved(object Sender)
         {
             this.Salons[3].Save();
         }
 
-        private void PGCV4_Salon4Saved(object Sender)
+        private void PGCV2_Salon4Saved(object Sender)
         {
             if (Saved != null)
             {
@@ -490,7 +490,7 @@ namespace PRL0HA216V1
                         // that change.
                         var Timer = new Timer(1000, 1, 1);
 
-                        Timer.Tick += ((Sender3) =>
+                        Timer.Tick += ((Sender2) =>
                         {
                             this.Reader.Enabled = true;
                             this.Reader.SetEnabled();
