@@ -175,9 +175,7 @@ namespace PRL0HA216V1
         {
             try
             {
-                // GetBytes returns a new array, so this first allocation is always replaced.
-                byte[] bytes = new byte[Data.Length];
-                bytes = System.Text.Encoding.UTF8.GetBytes(Data);
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(Data);
                 return Convert.ToBase64String(bytes);
             }
             catch
